@@ -75,7 +75,9 @@ namespace SimpleCustomCombatMusic
             {
                 // Only applied once both sources exist, i.e. after Awake; otherwise maxVolume
                 // stays unchanged.
-                audioSourceA.volume = audioSourceB.volume = maxVolume = volume;
+                maxVolume = volume;
+                // SetVolume keeps both sources muted while the window is unfocused.
+                SetVolume(maxVolume);
             }
         }
 
